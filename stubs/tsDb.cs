@@ -81,7 +81,6 @@ namespace Sage.Data.CRE
             }
 
             _command.CommandText = sql;
-            _command.Parameters.Clear();
             foreach (tsDbDataParameter parameter in _parameters)
             {
                 _command.Parameters.AddWithValue(parameter.ParameterName, parameter.Value);
