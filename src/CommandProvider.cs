@@ -645,78 +645,85 @@ namespace Sage.CRE.PJMoveJobsData
                 conn.Open();
 
 
-                tsDbCommand cmdTables = conn.CreateCommand();
-                // This runs as a stored procedure on the private connection and returns the data
-                // folder's table list.
-                cmdTables.CommandText = "sp_getTableNames";
-                cmdTables.CommandType = System.Data.CommandType.StoredProcedure;
-                System.Data.DataSet dstTableNames;
-                int returnValue;
-
-                // The stored procedure's result is expected to hold a table named "TableNames"
-                // with a TABLE_NAME column. A different shape makes the indexers below fail.
-                dstTableNames = (System.Data.DataSet)cmdTables.Execute(out returnValue);
-
-                System.Data.DataTable tableNameTable = dstTableNames.Tables["TableNames"];
-
-                foreach (System.Data.DataRow tableNameRow in tableNameTable.Rows)
+                try
                 {
-                    string tableNameCurr = tableNameRow["TABLE_NAME"].ToString();
+                    tsDbCommand cmdTables = conn.CreateCommand();
+                    // This runs as a stored procedure on the private connection and returns the data
+                    // folder's table list.
+                    cmdTables.CommandText = "sp_getTableNames";
+                    cmdTables.CommandType = System.Data.CommandType.StoredProcedure;
+                    System.Data.DataSet dstTableNames;
+                    int returnValue;
 
-                    // Only tables whose names begin with PJL_LOG_ are inspected. Other tables are
-                    // skipped without fetching their field definitions.
-                    if (IsTableNamePJLCustomLogTable(tableNameCurr))
+                    // The stored procedure's result is expected to hold a table named "TableNames"
+                    // with a TABLE_NAME column. A different shape makes the indexers below fail.
+                    dstTableNames = (System.Data.DataSet)cmdTables.Execute(out returnValue);
+
+                    System.Data.DataTable tableNameTable = dstTableNames.Tables["TableNames"];
+
+                    foreach (System.Data.DataRow tableNameRow in tableNameTable.Rows)
                     {
-                        // Get the field names
-                        tsDbCommand fieldCmd = conn.CreateCommand();
-                        fieldCmd.CommandText = "sp_getFieldDefinitions";
-                        fieldCmd.CommandType = System.Data.CommandType.StoredProcedure;
-                        // The table name is passed as a parameter here, not formatted into the
-                        // command text.
-                        fieldCmd.Parameters.Add(new tsDbDataParameter("@TableName", tableNameCurr));
-                        System.Data.DataSet dstFields;
+                        string tableNameCurr = tableNameRow["TABLE_NAME"].ToString();
 
-                        dstFields = (System.Data.DataSet)fieldCmd.Execute(out returnValue);
-                        // The first result table is expected to list one row per column, with the
-                        // column name in "Name".
-                        System.Data.DataTable fieldTable = dstFields.Tables[0];
-
-
-                        // Determine the columns label
-                        foreach (string columnLabelCurr in colLabel)
+                        // Only tables whose names begin with PJL_LOG_ are inspected. Other tables are
+                        // skipped without fetching their field definitions.
+                        if (IsTableNamePJLCustomLogTable(tableNameCurr))
                         {
-                            if (TableContainsCustomFieldColumn(columnLabelCurr, fieldTable))
+                            // Get the field names
+                            tsDbCommand fieldCmd = conn.CreateCommand();
+                            fieldCmd.CommandText = "sp_getFieldDefinitions";
+                            fieldCmd.CommandType = System.Data.CommandType.StoredProcedure;
+                            // The table name is passed as a parameter here, not formatted into the
+                            // command text.
+                            fieldCmd.Parameters.Add(new tsDbDataParameter("@TableName", tableNameCurr));
+                            System.Data.DataSet dstFields;
+
+                            dstFields = (System.Data.DataSet)fieldCmd.Execute(out returnValue);
+                            // The first result table is expected to list one row per column, with the
+                            // column name in "Name".
+                            System.Data.DataTable fieldTable = dstFields.Tables[0];
+
+
+                            // Determine the columns label
+                            foreach (string columnLabelCurr in colLabel)
                             {
-                                // The first label found in a table claims it, and the loop breaks.
-                                // A table therefore maps to at most one label, even if it holds
-                                // several label columns.
-                                tableName = tableNameCurr; // return this
-                                // The label is the key, so later calls for the same label read the
-                                // cached table name and never query the schema again.
-                                CustomLogTableNames.Add(columnLabelCurr, tableName); // add to list to be used later without the table name search
-                                break; // out of inner foreach labels
+                                if (TableContainsCustomFieldColumn(columnLabelCurr, fieldTable))
+                                {
+                                    // The first label found in a table claims it, and the loop breaks.
+                                    // A table therefore maps to at most one label, even if it holds
+                                    // several label columns.
+                                    tableName = tableNameCurr; // return this
+                                    // The label is the key, so later calls for the same label read the
+                                    // cached table name and never query the schema again.
+                                    CustomLogTableNames.Add(columnLabelCurr, tableName); // add to list to be used later without the table name search
+                                    break; // out of inner foreach labels
+                                }
                             }
+
+                            // There are 20 labels, so the scan stops early once every label has a
+                            // table. If fewer are found, every PJL_LOG_ table is read before giving
+                            // up.
+                            if (CustomLogTableNames.Count == colLabel.Length)
+                            {
+                                // We have them all - stop looking through the log tables
+                                break; // out of foreach tables
+                            }
+
                         }
-
-                        // There are 20 labels, so the scan stops early once every label has a
-                        // table. If fewer are found, every PJL_LOG_ table is read before giving
-                        // up.
-                        if (CustomLogTableNames.Count == colLabel.Length)
-                        {
-                            // We have them all - stop looking through the log tables
-                            break; // out of foreach tables
-                        }
-
-                    }
-                } // foreach tables
-
-
-
-
-
-                // The connection opened here is private to this lookup and is closed once the scan
-                // finishes.
-                conn.Close();
+                    } // foreach tables
+                }
+                catch
+                {
+                    // A scan that fails part way leaves no labels behind, so the next request scans again.
+                    CustomLogTableNames.Clear();
+                    throw;
+                }
+                finally
+                {
+                    // The connection opened here is private to this lookup and is closed once the scan
+                    // finishes or fails.
+                    conn.Close();
+                }
             }
 
             // A label absent after the scan, whether misspelled or having no table in this data
