@@ -734,10 +734,9 @@ namespace Sage.CRE.PJMoveJobsData
             }
             else
             {
-                ApplicationException aex = new ApplicationException(
+                throw new ApplicationException(
                     string.Format("Invalid custom log column name. Cannot determine PJ custom log table name for column {0}",
                     sJobColumnName));
-                throw aex;
             }
 
 
